@@ -6,10 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.GamerServices;
-using IxrotorSignals;
-using MenuSupport;
-using PilotComputer;
-using AdventureSupport;
 
 namespace FlightAdventure2
 {

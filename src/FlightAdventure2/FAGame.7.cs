@@ -312,9 +312,9 @@ public partial class FAGame : Microsoft.Xna.Framework.Game
         float rumbleSensitivity1 = 0.45f; // Rolling
         float rumbleSensitivity2 = 0.45f; // Nose
         float rumbleSensitivity3 = 0.10f; // Tail
-        bool rumbleLeftWingTouching = ((plane.physics.eGroundContact & (int)GroundContactEnum.LeftWingTouchesGround) == (int)GroundContactEnum.LeftWingTouchesGround);
-        bool rumbleRightWingTouching = ((plane.physics.eGroundContact & (int)GroundContactEnum.RightWingTouchesGround) == (int)GroundContactEnum.RightWingTouchesGround);
-        bool rumbleTailWheelTouching = ((plane.physics.eGroundContact & (int)GroundContactEnum.TailGearTouchesGround) == (int)GroundContactEnum.TailGearTouchesGround);
+        bool rumbleLeftWingTouching = ((plane.physics.eGroundContact & (int)ObroNex.Gear3W.GroundContact.WheelLeft) == (int)ObroNex.Gear3W.GroundContact.WheelLeft);
+        bool rumbleRightWingTouching = ((plane.physics.eGroundContact & (int)ObroNex.Gear3W.GroundContact.WheelRight) == (int)ObroNex.Gear3W.GroundContact.WheelRight);
+        bool rumbleTailWheelTouching = ((plane.physics.eGroundContact & (int)ObroNex.Gear3W.GroundContact.WheelCenter) == (int)ObroNex.Gear3W.GroundContact.WheelCenter);
         if (!rumbleLeftWingTouching) rumbleSensitivity1 = 0.0f;
         if (!rumbleRightWingTouching) rumbleSensitivity2 = 0.0f;
         if (!rumbleTailWheelTouching) rumbleSensitivity3 = 0.0f;

@@ -26,7 +26,6 @@ namespace FlightAdventure2
 
         //Demo macro
         bool isDemoVersion = false;
-        enum SalesScreenTriggerStatus { Off, Triggered, Visible };
         SalesScreenTriggerStatus SalesScreenTrigger = SalesScreenTriggerStatus.Off;
         TimeSpan trialTime = new TimeSpan();
 

@@ -320,15 +320,15 @@ namespace FlightAdventure2
             // eGroundContact is a bit mask. Each wheel line ANDs one GroundContact flag and
             // compares the result with that flag, so it shows True only when that wheel's bit is
             // set, whatever the other wheels report.
-            spriteBatch.DrawString(hud.spriteFont, "WR: " + ((aircraft.physics.eGroundContact & ((int)PhysicsEngine.GroundContact.rightWheel)) == (int)PhysicsEngine.GroundContact.rightWheel).ToString(),
+            spriteBatch.DrawString(hud.spriteFont, "WR: " + ((aircraft.physics.eGroundContact & ((int)ObroNex.Gear3W.GroundContact.WheelRight)) == (int)ObroNex.Gear3W.GroundContact.WheelRight).ToString(),
              new Vector2(10, 10),
              Color.Black, 0, new Vector2(0, 0), 0.5f, SpriteEffects.None, 0.1f);
-            spriteBatch.DrawString(hud.spriteFont, "WL: " + ((aircraft.physics.eGroundContact & ((int)PhysicsEngine.GroundContact.leftWheel)) == (int)PhysicsEngine.GroundContact.leftWheel).ToString(),
+            spriteBatch.DrawString(hud.spriteFont, "WL: " + ((aircraft.physics.eGroundContact & ((int)ObroNex.Gear3W.GroundContact.WheelLeft)) == (int)ObroNex.Gear3W.GroundContact.WheelLeft).ToString(),
              new Vector2(10, 30),
              Color.Black, 0, new Vector2(0, 0), 0.5f, SpriteEffects.None, 0.1f);
             // The three wheel lines are independent, so all three may show True at once, for
             // example when the aircraft rests on all wheels.
-            spriteBatch.DrawString(hud.spriteFont, "WC: " + ((aircraft.physics.eGroundContact & ((int)PhysicsEngine.GroundContact.centerWheel)) == (int)PhysicsEngine.GroundContact.centerWheel).ToString(),
+            spriteBatch.DrawString(hud.spriteFont, "WC: " + ((aircraft.physics.eGroundContact & ((int)ObroNex.Gear3W.GroundContact.WheelCenter)) == (int)ObroNex.Gear3W.GroundContact.WheelCenter).ToString(),
              new Vector2(10, 50),
              Color.Black, 0, new Vector2(0, 0), 0.5f, SpriteEffects.None, 0.1f);
         }

@@ -9,13 +9,6 @@ using Microsoft.Xna.Framework.Content;
 
 namespace FlightAdventure2
 {
-    /// <summary>
-    /// Overall lifecycle of the game, separate from the simulation state and the race state below.
-    /// </summary>
-    public enum GameStati { Initializing, Running, Finala8te };
-    public enum SimulationStati { Normal, Paused, Intro, Outro , Cutscene}
-    public enum RaceStati { RaceCountdown, Start, InRace, End }
-
     public class GameState
     {
         public GameStati GeneralStatus;

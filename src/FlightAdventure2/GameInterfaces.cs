@@ -114,6 +114,7 @@ namespace FlightAdventure2
     [FlagsAttribute]
     public enum EStructureElements
     {
+        empty = 0,
         FuselageMotor = 1,
         FuselageCockpit = 2,
         FuselageTailStart = 4,

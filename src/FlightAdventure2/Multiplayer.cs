@@ -1158,7 +1158,7 @@ namespace FlightAdventure2
                             // Race info is attached while no race is running, during an active
                             // race, or while a race request or response is pending. Otherwise the
                             // racing word is left out entirely.
-                            if ((gameState.RaceStatus == RaceStati.Inactive) || (gameState.RaceStatus == RaceStati.RaceActive) || (race.multiplayer_LocalRacingRequest == true) || (race.multiplayer_LocalRacingRequestResponse == true))
+                            if ((gameState.RaceStatus == RaceStati.RaceCountdown) || (gameState.RaceStatus == RaceStati.RaceActive) || (race.multiplayer_LocalRacingRequest == true) || (race.multiplayer_LocalRacingRequestResponse == true))
                             {
                                 if (packageType == NetworkPackageType.GameDamage)
                                 {

@@ -1,11 +1,6 @@
-using FAInterfaces;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using FADrawUtils;
-using FAGameSettingsLib;
-using FARunwayLib;
-using FALog;
 
 namespace FlightAdventure2
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Text;
-using VDPhysicsComputing;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

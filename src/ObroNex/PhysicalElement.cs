@@ -246,7 +246,7 @@ namespace ObroNex
             DSEVelocities[index] = Velocity_wd;
         }
 
-        public virtual void AddPE(int enumPE, PhysicalElement PE)
+        public virtual void AddPE(long enumPE, PhysicalElement PE)
         {
         }
 

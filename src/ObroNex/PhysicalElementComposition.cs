@@ -19,7 +19,7 @@ namespace ObroNex
         /// Aircraft1.EStructureElements, so keys must be valid values of that enum and unique,
         /// since Dictionary.Add throws on a duplicate.
         /// </summary>
-        public Dictionary<int, PhysicalElement> PhysicalElements = new Dictionary<int, PhysicalElement>();
+        public Dictionary<long, PhysicalElement> PhysicalElements = new Dictionary<long, PhysicalElement>();
 
         public Vector3 DCCoordinates_pe = Vector3.Zero;
         #endregion
@@ -40,7 +40,7 @@ namespace ObroNex
             ExternalForce_pe = Vector3.Zero;
             ExternalMoment_pe = Vector3.Zero;
 
-            foreach (KeyValuePair<int, PhysicalElement> kv in PhysicalElements)
+            foreach (KeyValuePair<long, PhysicalElement> kv in PhysicalElements)
             {
                 if (!kv.Value.bExclude)
                 {
@@ -61,7 +61,7 @@ namespace ObroNex
             ExternalForce_pe = Vector3.Zero;
             ExternalMoment_pe = Vector3.Zero;
 
-            foreach (KeyValuePair<int, PhysicalElement> kv in PhysicalElements)
+            foreach (KeyValuePair<long, PhysicalElement> kv in PhysicalElements)
             {
                 // Each child sees the compound's velocity plus the rotational part omega x r at
                 // its aerodynamic centre, so CalculateCoG must have run first to set
@@ -78,7 +78,7 @@ namespace ObroNex
             Force_wd = Vector3.Transform(Force_pe, qOrientation_pe2wd); // to give access for plotting, no meaning in sim code
         }
 
-        public override void AddPE(int enumPE, PhysicalElement PE)
+        public override void AddPE(long enumPE, PhysicalElement PE)
         {
             // Throws on a duplicate key; RemovePE and GetPhysicalElement tolerate a missing key
             // instead, returning nothing or null.
@@ -117,7 +117,7 @@ namespace ObroNex
             Vector3 Moment_Sum = Vector3.Zero;
             Mass = 0.0f;
 
-            foreach (KeyValuePair<int, PhysicalElement> kv in PhysicalElements)
+            foreach (KeyValuePair<long, PhysicalElement> kv in PhysicalElements)
             {
                 Moment_Sum += Vector3.Multiply(kv.Value.ADElementData.vDesignCoordinates_ac, kv.Value.ADElementData.fMass);
                 Mass += kv.Value.ADElementData.fMass;
@@ -134,7 +134,7 @@ namespace ObroNex
             // set before the contact-point loop below so that its offset comes out as zero.
             ContactPoints[ContactPoint.CPLocation.CPCoG].DCCordinates_pe = CoG_pe;
 
-            foreach (KeyValuePair<int, PhysicalElement> kv in PhysicalElements)
+            foreach (KeyValuePair<long, PhysicalElement> kv in PhysicalElements)
             {
                 kv.Value.CGCoordinates_pe = kv.Value.ADElementData.vDesignCoordinates_ac - CoG_pe;
                 kv.Value.CGAerodynamicCenter_pe = kv.Value.ADElementData.vDCAerodynamicCenter_ac - CoG_pe;
@@ -168,7 +168,7 @@ namespace ObroNex
 
             Inertia = Matrix.Identity;
 
-            foreach (KeyValuePair<int, PhysicalElement> kv in PhysicalElements)
+            foreach (KeyValuePair<long, PhysicalElement> kv in PhysicalElements)
             {
                 X += kv.Value.Inertia.M11 + kv.Value.ADElementData.fMass * (kv.Value.CGCoordinates_pe.Y * kv.Value.CGCoordinates_pe.Y +
                                             kv.Value.CGCoordinates_pe.Z * kv.Value.CGCoordinates_pe.Z);
@@ -235,7 +235,7 @@ namespace ObroNex
             // Children are rigidly attached: they take the compound's orientation, and their
             // positions come from body offsets. Each child's structure element must be present in
             // MapeSE2Index, or the lookup throws.
-            foreach (KeyValuePair<int, PhysicalElement> kv in PhysicalElements)
+            foreach (KeyValuePair<long, PhysicalElement> kv in PhysicalElements)
             {
                 kv.Value.Position_wd = Position_wd + Vector3.Transform(kv.Value.CGCoordinates_pe, qOrientation_pe2wd);
                 kv.Value.qOrientation_pe2wd = qOrientation_pe2wd;
