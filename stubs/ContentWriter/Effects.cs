@@ -1,0 +1,9 @@
+namespace ContentWriter
+{
+    static class Effects
+    {
+        public static void Write(Output output)
+        {
+        }
+    }
+}

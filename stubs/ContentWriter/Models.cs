@@ -1,0 +1,9 @@
+namespace ContentWriter
+{
+    static class Models
+    {
+        public static void Write(Output output)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ContentWriter
+{
+    static class TerrainData
+    {
+        public static void Write(Output output, string dataFolder)
+        {
+        }
+    }
+}

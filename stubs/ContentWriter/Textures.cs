@@ -1,0 +1,9 @@
+namespace ContentWriter
+{
+    static class Textures
+    {
+        public static void Write(Output output)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ContentWriter
+{
+    static class Xact
+    {
+        public static void Write(Output output)
+        {
+        }
+    }
+}
