@@ -175,6 +175,9 @@ namespace FlightAdventure2
             // This is only a preference; the device may still be created without multisampling if
             // the adapter does not support it.
             graphics.PreferMultiSampling = true;
+            // MonoGame's desktop GL asks the window for 32 samples and fails where the driver has
+            // fewer; 4, as on the Xbox 360, is what drivers offer.
+            graphics.PreparingDeviceSettings += (sender, e) => e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
 
             //necessary!
             graphics.IsFullScreen = false;

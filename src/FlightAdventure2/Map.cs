@@ -55,7 +55,7 @@ namespace FlightAdventure2
             this.vertexbuffer = new VertexBuffer(device, VertexPositionNormalTexture.VertexDeclaration, Vertexen.Length, BufferUsage.WriteOnly);
             this.vertexbuffer.SetData(Vertexen, 0, Vertexen.Length);
 
-            this.indexBuffer = new IndexBuffer(device, typeof(int), NumberIndices, BufferUsage.WriteOnly);
+            this.indexBuffer = new IndexBuffer(device, IndexElementSize.ThirtyTwoBits, NumberIndices, BufferUsage.WriteOnly);
             this.indexBuffer.SetData(indizesArray);
 
         }        

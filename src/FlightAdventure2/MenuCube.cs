@@ -253,7 +253,7 @@ namespace FlightAdventure2
 
             // A 32-bit index buffer, matching the int[] data. The HiDef profile is needed for
             // 32-bit indices in XNA 4.0.
-            indexBuffer = new IndexBuffer(device, typeof(int), NumberIndices, BufferUsage.WriteOnly);
+            indexBuffer = new IndexBuffer(device, IndexElementSize.ThirtyTwoBits, NumberIndices, BufferUsage.WriteOnly);
             indexBuffer.SetData(Indices);
         }
 

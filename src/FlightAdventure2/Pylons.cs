@@ -227,7 +227,7 @@ namespace FlightAdventure2
             lightVertices = new DynamicVertexBuffer(device, TreeVertex.VertexDeclaration, lightNum * 4, BufferUsage.WriteOnly);
             lightVertices.SetData(lightVertexPositions);
             // Indices are 32-bit ints, which XNA accepts only on the HiDef profile.
-            indexBuffer = new IndexBuffer(device, typeof(int), lightIndices.Length, BufferUsage.WriteOnly);
+            indexBuffer = new IndexBuffer(device, IndexElementSize.ThirtyTwoBits, lightIndices.Length, BufferUsage.WriteOnly);
             indexBuffer.SetData(lightIndices);
             
         }

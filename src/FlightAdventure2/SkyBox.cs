@@ -100,7 +100,7 @@ namespace FlightAdventure2
             this.vertexbuffer.SetData(Vertexen, 0, Vertexen.Length);
 
             // typeof(int) gives 32-bit indices; 16-bit would also hold 24 vertices.
-            this.indexBuffer = new IndexBuffer(device, typeof(int), NumberIndices, BufferUsage.WriteOnly);            
+            this.indexBuffer = new IndexBuffer(device, IndexElementSize.ThirtyTwoBits, NumberIndices, BufferUsage.WriteOnly);            
             this.indexBuffer.SetData(indizesArray);
 
         }

@@ -135,7 +135,7 @@ namespace FlightAdventure2
                 readBufferFloatCounter += 4;
             }
             // The index buffer uses 32-bit indices, matching the Int32 values stored in the file.
-            indexBuffer = new IndexBuffer(device, typeof(Int32), iBCount, BufferUsage.WriteOnly);
+            indexBuffer = new IndexBuffer(device, IndexElementSize.ThirtyTwoBits, iBCount, BufferUsage.WriteOnly);
             indexBuffer.SetData(iBuffer);
 
             ///READ INDICES START BASE

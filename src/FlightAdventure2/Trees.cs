@@ -198,7 +198,7 @@ namespace FlightAdventure2
                 indices[i * 6 + 4] = (uint)(i * 4 + 2);
                 indices[i * 6 + 5] = (uint)(i * 4 + 3);
             }
-            indexBuffer = new IndexBuffer(device, typeof(uint), indices.Length, BufferUsage.WriteOnly);
+            indexBuffer = new IndexBuffer(device, IndexElementSize.ThirtyTwoBits, indices.Length, BufferUsage.WriteOnly);
             indexBuffer.SetData(indices);
 
             // A single-quad index buffer with the same winding as the big one.
@@ -212,7 +212,7 @@ namespace FlightAdventure2
                 indices2[i * 6 + 4] = (uint)(i * 4 + 2);
                 indices2[i * 6 + 5] = (uint)(i * 4 + 3);
             }
-            indexBuffer2 = new IndexBuffer(device, typeof(uint), indices2.Length, BufferUsage.WriteOnly);
+            indexBuffer2 = new IndexBuffer(device, IndexElementSize.ThirtyTwoBits, indices2.Length, BufferUsage.WriteOnly);
             indexBuffer2.SetData(indices2);
 
         }

@@ -54,9 +54,9 @@ namespace FlightAdventure2
         {
             //Load everything
             this.MusicSoundBank = new SoundBank(VDAudioEngine, "Content\\Sound\\Music.xsb");
-            // The wave bank is opened for streaming: offset 0, packet size 4. Update is then
+            // The wave bank is loaded whole: MonoGame's desktop XACT cannot stream. Update is then
             // called so the engine can process the newly loaded banks before any cue is requested.
-            this.MusicWaveBank = new WaveBank(VDAudioEngine, "Content\\Sound\\Music.xwb", 0, 4);
+            this.MusicWaveBank = new WaveBank(VDAudioEngine, "Content\\Sound\\Music.xwb");
             VDAudioEngine.Update();
 
             CategoryMusic = VDAudioEngine.GetCategory("Music");

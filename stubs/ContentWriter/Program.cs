@@ -1,7 +1,9 @@
 // Stand-in for the content tools (XNA's content pipeline, XACT) that can't run here: writes blank
 // placeholder art in the formats MonoGame's readers take, and turns the plain data tables under
 // src/FlightAdventure2/Data into the binary files the game opens.
-// Usage: ContentWriter <content output folder> <data folder>
+// Usage: ContentWriter <output folder> <data folder>; the output folder stands for the folder of the
+// game's executable: content goes to its Content/, the raw data files the game opens with
+// TitleContainer (TerrainData/, Collision/) beside it.
 using System;
 using System.IO;
 
@@ -13,10 +15,11 @@ namespace ContentWriter
         {
             if (args.Length != 2)
             {
-                Console.Error.WriteLine("usage: ContentWriter <content output folder> <data folder>");
+                Console.Error.WriteLine("usage: ContentWriter <output folder> <data folder>");
                 return 2;
             }
-            Output output = new Output(args[0]);
+            Output output = new Output(Path.Combine(args[0], "Content"));
+            Output titleFolder = new Output(args[0]);
             string dataFolder = args[1];
 
             Textures.Write(output);
@@ -24,8 +27,8 @@ namespace ContentWriter
             Effects.Write(output);
             Xact.Write(output);
             PhysicsData.Write(output, dataFolder);
-            TerrainData.Write(output, dataFolder);
-            CollisionData.Write(output, dataFolder);
+            TerrainData.Write(titleFolder, dataFolder);
+            CollisionData.Write(titleFolder, dataFolder);
             return 0;
         }
     }

@@ -17,7 +17,11 @@ namespace ContentWriter
             return Build(new[] { readerName }, body);
         }
 
-        public static byte[] Build(string[] readerNames, Action<BinaryWriter> body)
+        /// <summary>
+        /// As above with several readers; each shared resource writes its own reader index
+        /// (Write7BitEncodedInt, 1-based) and then its object, after the main object.
+        /// </summary>
+        public static byte[] Build(string[] readerNames, Action<BinaryWriter> body, params Action<BinaryWriter>[] sharedResources)
         {
             MemoryStream content = new MemoryStream();
             BinaryWriter w = new BinaryWriter(content);
@@ -27,9 +31,11 @@ namespace ContentWriter
                 w.Write(reader);
                 w.Write(0);
             }
-            Write7BitEncodedInt(w, 0);  // shared resources
+            Write7BitEncodedInt(w, sharedResources.Length);
             Write7BitEncodedInt(w, 1);  // the object is read by the first reader
             body(w);
+            foreach (Action<BinaryWriter> resource in sharedResources)
+                resource(w);
             w.Flush();
 
             MemoryStream file = new MemoryStream();
