@@ -1,5 +1,5 @@
-// Writes Content/TerrainData/*.IHD, the terrain files the game opens with TitleContainer: a flat
-// 16x16-cell terrain at the height in Data/Terrain.txt (meshes TAS129L_Tex25_0..4 as
+// Writes TerrainData/*.IHD, the terrain files the game opens with TitleContainer: a 16x16-cell
+// terrain, each cell flat at its height in Data/Terrain.txt (meshes TAS129L_Tex25_0..4 as
 // Terrain.LoaderSetTerrainData_File and TerrainCell.LoadData read them, heights TASH_0..2 as
 // Terrain.LoaderSetHeightData_File reads them), the 28 surface tiles TileX_0..27 (a plain DXT1 mip
 // chain as Surface.LoadFile reads it) and Trees_0..7 without trees. Stands in for the missing
@@ -19,7 +19,7 @@ namespace ContentWriter
 
         public static void Write(Output output, string dataFolder)
         {
-            float height = ReadHeight(Path.Combine(dataFolder, "Terrain.txt"));
+            float[,] heights = ReadHeights(Path.Combine(dataFolder, "Terrain.txt"));
 
             // Meshes: the 256 cells in five files; only the first carries the grid header.
             int[] split = { 52, 51, 51, 51, 51 };
@@ -39,7 +39,7 @@ namespace ContentWriter
                     w.Write(CellWidth / QuadsPerCell);  // quad distance
                 }
                 for (int i = 0; i < split[file]; i++, cell++)
-                    WriteCell(w, cell % Cells, cell / Cells, height);
+                    WriteCell(w, cell % Cells, cell / Cells, heights[cell % Cells, cell / Cells]);
                 w.Flush();
                 output.Write(@"TerrainData\TAS129L_Tex25_" + file + ".IHD", stream.ToArray());
             }
@@ -47,13 +47,15 @@ namespace ContentWriter
             // Heights: 256 cells in row order over three files, each cell a single quadtree leaf
             // [leaf, split, 4 corner heights], stored as 4 times the height.
             int[] heightSplit = { 86, 85, 85 };
+            cell = 0;
             for (int file = 0; file < heightSplit.Length; file++)
             {
                 MemoryStream stream = new MemoryStream();
                 BinaryWriter w = new BinaryWriter(stream);
                 w.Write(heightSplit[file]);
-                for (int i = 0; i < heightSplit[file]; i++)
+                for (int i = 0; i < heightSplit[file]; i++, cell++)
                 {
+                    float height = heights[cell % Cells, cell / Cells];
                     w.Write(6);
                     w.Write(0f);
                     w.Write(0f);
@@ -154,18 +156,26 @@ namespace ContentWriter
             return (ushort)(((r >> 3) << 11) | ((g >> 2) << 5) | (b >> 3));
         }
 
-        static float ReadHeight(string path)
+        /// <summary>The height of each cell [x, y]: "height h" for all, then "cell x y h" for one.</summary>
+        static float[,] ReadHeights(string path)
         {
+            float[,] heights = new float[Cells, Cells];
             foreach (string raw in File.ReadAllLines(path))
             {
                 string line = raw.Contains('#') ? raw.Substring(0, raw.IndexOf('#')) : raw;
                 string[] f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                 if (f.Length == 2 && f[0] == "height")
-                    return float.Parse(f[1], CultureInfo.InvariantCulture);
-                if (f.Length != 0)
+                {
+                    for (int x = 0; x < Cells; x++)
+                        for (int y = 0; y < Cells; y++)
+                            heights[x, y] = float.Parse(f[1], CultureInfo.InvariantCulture);
+                }
+                else if (f.Length == 4 && f[0] == "cell")
+                    heights[int.Parse(f[1]), int.Parse(f[2])] = float.Parse(f[3], CultureInfo.InvariantCulture);
+                else if (f.Length != 0)
                     throw new InvalidDataException(path + ": unknown line " + line);
             }
-            throw new InvalidDataException(path + ": no height");
+            return heights;
         }
     }
 }
