@@ -3,6 +3,7 @@
 // Each has every parameter the code sets, with the type it passes (an int passed as float, bool
 // as bool), and every technique it names with one pass; the shaders transform the position and
 // draw the sampled texture, models lit from the sun's direction.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -76,11 +77,15 @@ namespace ContentWriter
     gl_FragColor = vec4(vec3(0.6) * vFrontColor.rgb, clamp(ps_uniforms_vec4[0].x, 0.0, 1.0));", null, false);
             int texture = e.PixelShader(@"
     gl_FragColor = texture2D(ps_s0, vTexCoord0.xy);", "SpriteTexture", false);
+            // The menu page on an opaque slate backdrop, faded in with Visibility.
+            int menu = e.PixelShader(@"
+    vec4 c = texture2D(ps_s0, vTexCoord0.xy);
+    gl_FragColor = vec4(mix(vec3(0.75, 0.78, 0.82), c.rgb, c.a), clamp(ps_uniforms_vec4[0].x, 0.0, 1.0));", "SpriteTexture", false);
 
             e.Technique("SimpleLight", model, mesh);
             e.Technique("SimpleLightNoZBuffer", model, mesh);
             e.Technique("SimpleLightNoTex", model, flat);
-            e.Technique("Menu", model, texture);
+            e.Technique("Menu", model, menu);
             e.Technique("Smoke", particle, texture);
             e.Technique("PointSprite", sprite, texture);
             e.Technique("Light", sprite, texture);
@@ -201,7 +206,7 @@ namespace ContentWriter
             {
                 int count = 0;
                 foreach (int[] entry in buffer)
-                    count = System.Math.Max(count, entry[1] + entry[2]);
+                    count = Math.Max(count, entry[1] + entry[2]);
                 return count;
             }
 
@@ -238,7 +243,10 @@ namespace ContentWriter
                 Parameter(parameterName, ParamVector, TypeSingle, 1, size);
             }
 
-            /// <summary>A float; SetValue(int) and SetValue(float) both take it.</summary>
+            /// <summary>
+            /// A float, which SetValue(int) and SetValue(float) both take; vsRegister or psRegister
+            /// puts it in the vertex or pixel shaders' uniforms.
+            /// </summary>
             public void Float(string parameterName, int vsRegister = -1, int psRegister = -1)
             {
                 if (vsRegister >= 0)
@@ -299,7 +307,7 @@ namespace ContentWriter
                 return Shader(false, glsl.ToString(), textureParameter, cube, w => w.Write((byte)0));
             }
 
-            int Shader(bool vertex, string glsl, string textureParameter, bool cube, System.Action<BinaryWriter> attributes)
+            int Shader(bool vertex, string glsl, string textureParameter, bool cube, Action<BinaryWriter> attributes)
             {
                 MemoryStream shader = new MemoryStream();
                 BinaryWriter w = new BinaryWriter(shader);

@@ -104,7 +104,7 @@ namespace ContentWriter
                 }
             }
 
-            // Index block: indices (clockwise seen from above), then the base tables for the one
+            // Index block: indices (counter-clockwise seen from above; the game culls clockwise faces), then the base tables for the one
             // level and the border tables [4 sides][1 level][1 neighbour level], all empty.
             List<int> block = new List<int>();
             List<int> indices = new List<int>();
@@ -113,7 +113,7 @@ namespace ContentWriter
                 for (int i = 0; i < QuadsPerCell; i++)
                 {
                     int a = j * side + i;
-                    indices.AddRange(new[] { a, a + 1, a + side, a + 1, a + side + 1, a + side });
+                    indices.AddRange(new[] { a, a + side, a + 1, a + 1, a + side, a + side + 1 });
                 }
             }
             block.Add(indices.Count);

@@ -9,8 +9,10 @@ namespace ContentWriter
     {
         public static void Write(Output output)
         {
-            // The UI atlas: HUD, menu pages and map markers take source rectangles up to 1024.
-            output.Write("Instruments_P51_6.xnb", Xnb.Texture2D(1024, 1024, 96, 96, 96, 160));
+            // The UI atlas: HUD, menu pages and map markers take source rectangles from it (those
+            // past its edge get its edge colour). Light and faint: menu pages draw it in layers
+            // over their text (they sort by texture, and the font's comes first).
+            output.Write("Instruments_P51_6.xnb", Xnb.Texture2D(1024, 1024, 210, 215, 225, 56));
 
             // Pictures drawn full screen into 1280x720; the title is also drawn from a 1280x720
             // source rectangle (UIPageTitlePicture), so it has that size.
