@@ -3,7 +3,11 @@ using System.Collections.Concurrent;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
+
+// Games run one at a time on one thread, and the trial switch is global: no test runs beside another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace FlightAdventure2.Tests
 {
@@ -25,15 +29,17 @@ namespace FlightAdventure2.Tests
 
         /// <summary>
         /// Starts a game and calls script after every update with the frame count until it returns
-        /// true; fails if that takes more than maxFrames or the game throws.
+        /// true; fails if that takes more than maxFrames or the game throws. The game runs as the
+        /// trial, as the Guide stand-in has it, unless fullVersion is set.
         /// </summary>
-        public static void Play(int maxFrames, Func<GameRunner, int, bool> script)
+        public static void Play(int maxFrames, Func<GameRunner, int, bool> script, bool fullVersion = false)
         {
             Exception failure = null;
             bool done = false;
             ManualResetEventSlim finished = new ManualResetEventSlim();
             work.Add(() =>
             {
+                Guide.SimulateTrialMode = !fullVersion;
                 try
                 {
                     using (FAGame game = new FAGame())
@@ -49,6 +55,7 @@ namespace FlightAdventure2.Tests
                 {
                     failure = e;
                 }
+                Guide.SimulateTrialMode = true;
                 finished.Set();
             });
             finished.Wait();
