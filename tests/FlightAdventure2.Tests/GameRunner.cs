@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 // Games run one at a time on one thread, and the trial switch is global: no test runs beside another.
@@ -30,38 +33,75 @@ namespace FlightAdventure2.Tests
         /// <summary>
         /// Starts a game and calls script after every update with the frame count until it returns
         /// true; fails if that takes more than maxFrames or the game throws. The game runs as the
-        /// trial, as the Guide stand-in has it, unless fullVersion is set.
+        /// trial, as the Guide stand-in has it, unless fullVersion is set. With gameExits the game
+        /// must end by itself after the script is done (e.g. through its Exit Game item). testingEnabled
+        /// switches the scripted test mode on, as FAGame's author does in its source.
         /// </summary>
-        public static void Play(int maxFrames, Func<GameRunner, int, bool> script, bool fullVersion = false)
+        public static void Play(int maxFrames, Func<GameRunner, int, bool> script, bool fullVersion = false, bool gameExits = false, bool testingEnabled = false)
         {
             Exception failure = null;
             bool done = false;
+            OnGameThread(() =>
+            {
+                Guide.SimulateTrialMode = !fullVersion;
+                FAGame game = new FAGame();
+                typeof(FAGame).GetField("testingEnabled", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, testingEnabled);
+                try
+                {
+                    GameRunner runner = new GameRunner(game, maxFrames, script);
+                    runner.gameExits = gameExits;
+                    game.Components.Add(runner);
+                    game.Run();
+                    done = runner.scriptDone && runner.frame < maxFrames;
+                    failure = runner.failure;
+                }
+                finally
+                {
+                    Dispose(game);
+                    Guide.SimulateTrialMode = true;
+                }
+            });
+            if (failure != null)
+                throw new Exception("The game failed", failure);
+            Assert.True(done, "The script did not finish within " + maxFrames + " frames");
+        }
+
+        /// <summary>Runs an action on the games' thread and waits for it; what it throws is thrown here.</summary>
+        public static void OnGameThread(Action action)
+        {
+            Exception failure = null;
             ManualResetEventSlim finished = new ManualResetEventSlim();
             work.Add(() =>
             {
-                Guide.SimulateTrialMode = !fullVersion;
                 try
                 {
-                    using (FAGame game = new FAGame())
-                    {
-                        GameRunner runner = new GameRunner(game, maxFrames, script);
-                        game.Components.Add(runner);
-                        game.Run();
-                        done = runner.scriptDone;
-                        failure = runner.failure;
-                    }
+                    action();
                 }
                 catch (Exception e)
                 {
                     failure = e;
                 }
-                Guide.SimulateTrialMode = true;
                 finished.Set();
             });
             finished.Wait();
             if (failure != null)
                 throw new Exception("The game failed", failure);
-            Assert.True(done, "The script did not finish within " + maxFrames + " frames");
+        }
+
+        /// <summary>
+        /// MonoGame is made for one game a process. It can't start its sound again once a disposed
+        /// game has shut it down: the games of a test run share it, marked as not started while one
+        /// is disposed. And it would delete the disposed game's GL context in the next game, after
+        /// SDL has closed its display: that context is left to the process's end.
+        /// </summary>
+        public static void Dispose(Game game)
+        {
+            FieldInfo sound = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
+            object started = sound.GetValue(null);
+            sound.SetValue(null, 0);
+            game.Dispose();
+            sound.SetValue(null, started);
+            ((List<IntPtr>)typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         }
 
         public readonly FAGame game;
@@ -70,6 +110,7 @@ namespace FlightAdventure2.Tests
         readonly Func<GameRunner, int, bool> script;
         int frame;
         bool scriptDone;
+        bool gameExits;
         Exception failure;
 
         GameRunner(FAGame game, int maxFrames, Func<GameRunner, int, bool> script) : base(game)
@@ -85,13 +126,15 @@ namespace FlightAdventure2.Tests
             {
                 if (pad == null)
                     pad = new VirtualPad();
-                scriptDone = script(this, ++frame);
+                ++frame;
+                if (!scriptDone)
+                    scriptDone = script(this, frame);
             }
             catch (Exception e)
             {
                 failure = e;
             }
-            if (scriptDone || failure != null || frame >= maxFrames)
+            if ((scriptDone && !gameExits) || failure != null || frame >= maxFrames)
                 game.Exit();
         }
 

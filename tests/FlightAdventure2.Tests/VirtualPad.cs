@@ -40,6 +40,7 @@ namespace FlightAdventure2.Tests
         }
 
         readonly IntPtr joystick;
+        readonly int index;
 
         /// <summary>Attaches the pad; SDL's joystick part must be running (after the game's first Update).</summary>
         public VirtualPad()
@@ -52,9 +53,16 @@ namespace FlightAdventure2.Tests
                 + "leftstick:b7,rightstick:b8,leftshoulder:b9,rightshoulder:b10,dpup:b11,dpdown:b12,dpleft:b13,dpright:b14,"
                 + "leftx:a0,lefty:a1,rightx:a2,righty:a3,lefttrigger:a4,righttrigger:a5,");
             index = SDL_JoystickAttachVirtual(2, 6, 15, 0);
+            this.index = index;
             joystick = SDL_JoystickOpen(index);
             Set(Axis.LeftTrigger, short.MinValue);
             Set(Axis.RightTrigger, short.MinValue);
+        }
+
+        /// <summary>Unplugs the pad.</summary>
+        public void Detach()
+        {
+            SDL_JoystickDetachVirtual(index);
         }
 
         public void Set(Button button, bool down)
