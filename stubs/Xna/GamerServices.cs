@@ -1,7 +1,7 @@
 // Stand-in for XNA 4.0's Microsoft.Xna.Framework.GamerServices (the console's sign-in and Guide
 // service), which MonoGame does not have. A plain stand-in, not the service: one local profile is
-// signed in on PlayerIndex.One, not signed in to LIVE, with no online-session or purchase
-// privileges. A message box writes its title and text to the console and closes as dismissed, the
+// signed in on PlayerIndex.One (a test may sign in another), not signed in to LIVE, with no
+// online-session or purchase privileges. A message box writes its title and text to the console and closes as dismissed, the
 // on-screen keyboard returns the default text it was given, and sign-in, marketplace and invites
 // open nothing. The game runs as its trial: Guide.IsTrialMode answers true unless a test sets
 // Guide.SimulateTrialMode to false.
@@ -138,6 +138,15 @@ namespace Microsoft.Xna.Framework.GamerServices
         public SignedInGamer this[PlayerIndex index]
         {
             get { return gamers[(int)index]; }
+        }
+
+        /// <summary>
+        /// For a test that needs a second player: signs a profile in on a pad (null signs it out).
+        /// It has the same privileges as every profile here, i.e. none.
+        /// </summary>
+        public void SignIn(PlayerIndex index, string gamertag)
+        {
+            gamers[(int)index] = gamertag == null ? null : new SignedInGamer(gamertag, index);
         }
     }
 

@@ -1,8 +1,9 @@
 // Stand-in for XNA 4.0's Microsoft.Xna.Framework.Net (the console's network session service),
 // which MonoGame does not have. A plain in-process stand-in, no sockets: a session created in this
 // process can be found and joined from this process, data a local gamer sends arrives in order at
-// the other gamers of the session, and GamerJoined, GamerLeft and SessionEnded are raised from
-// Update. Enough for two Multiplayer objects to run against each other.
+// the other gamers of the session, and GamerJoined (for a gamer who joins later), GamerLeft and
+// SessionEnded are raised from Update; a GamerJoined handler is told at once of the gamers already
+// there, as in XNA 4.0. Enough for two Multiplayer objects to run against each other.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -188,7 +189,21 @@ namespace Microsoft.Xna.Framework.Net
         readonly Queue<Action> pendingEvents = new Queue<Action>();
         readonly Dictionary<NetworkSession, NetworkGamer> remoteViews = new Dictionary<NetworkSession, NetworkGamer>();
 
-        public event EventHandler<GamerJoinedEventArgs> GamerJoined;
+        EventHandler<GamerJoinedEventArgs> gamerJoined;
+
+        /// <summary>As in XNA 4.0, a handler attached is told at once of every gamer already in the session.</summary>
+        public event EventHandler<GamerJoinedEventArgs> GamerJoined
+        {
+            add
+            {
+                gamerJoined += value;
+                foreach (NetworkGamer gamer in LocalGamers)
+                    value(this, new GamerJoinedEventArgs(gamer));
+                foreach (NetworkGamer gamer in RemoteGamers)
+                    value(this, new GamerJoinedEventArgs(gamer));
+            }
+            remove { gamerJoined -= value; }
+        }
         public event EventHandler<GamerLeftEventArgs> GamerLeft;
         public event EventHandler<NetworkSessionEndedEventArgs> SessionEnded;
         public static event EventHandler<InviteAcceptedEventArgs> InviteAccepted;
@@ -204,24 +219,23 @@ namespace Microsoft.Xna.Framework.Net
             this.isHost = isHost;
             lock (hubs)
             {
-                LocalNetworkGamer local = new LocalNetworkGamer(gamer.Gamertag, this);
-                LocalGamers.items.Add(local);
-                pendingEvents.Enqueue(() => GamerJoined?.Invoke(this, new GamerJoinedEventArgs(local)));
+                LocalGamers.items.Add(new LocalNetworkGamer(gamer.Gamertag, this));
                 foreach (NetworkSession other in hub.members)
                 {
-                    other.AddRemote(this);
+                    NetworkGamer joined = other.AddRemote(this);
+                    other.pendingEvents.Enqueue(() => other.gamerJoined?.Invoke(other, new GamerJoinedEventArgs(joined)));
                     AddRemote(other);
                 }
                 hub.members.Add(this);
             }
         }
 
-        void AddRemote(NetworkSession other)
+        NetworkGamer AddRemote(NetworkSession other)
         {
             NetworkGamer remote = new NetworkGamer(other.LocalGamers[0].Gamertag, other);
             remoteViews[other] = remote;
             RemoteGamers.items.Add(remote);
-            pendingEvents.Enqueue(() => GamerJoined?.Invoke(this, new GamerJoinedEventArgs(remote)));
+            return remote;
         }
 
         public static NetworkSession Create(NetworkSessionType type, int maxLocalGamers, int maxGamers)
