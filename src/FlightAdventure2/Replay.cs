@@ -989,7 +989,7 @@ namespace FlightAdventure2
             }
             catch
             {
-                // nothing here, because its a fire-and-forget thread anyway
+                this.loadingOK = false;
             }
             finally
             {
