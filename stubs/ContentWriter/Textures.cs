@@ -11,8 +11,20 @@ namespace ContentWriter
         {
             // The UI atlas: HUD, menu pages and map markers take source rectangles from it (those
             // past its edge get its edge colour). Light and faint: menu pages draw it in layers
-            // over their text (they sort by texture, and the font's comes first).
-            output.Write("Instruments_P51_6.xnb", Xnb.Texture2D(1024, 1024, 210, 215, 225, 56));
+            // over their text (they sort by texture, and the font's comes first). The pages'
+            // backdrop and header strip (UIPage.DrawMainBackground) are clear, so the text on a
+            // page stands on its own background; the main menu's item frames (past the right edge,
+            // over the top half) are whiter, so the colour it gives them marks the chosen one.
+            byte[] atlas = new byte[1024 * 1024 * 4];
+            for (int i = 0; i < atlas.Length; i += 4)
+            {
+                int x = i / 4 % 1024, y = i / 4 / 1024;
+                bool clear = (x >= 770 && x < 820 && y >= 555 && y < 605) || (x >= 754 && x < 1021 && y >= 681 && y < 773);
+                bool frame = x == 1023 && y < 531;
+                atlas[i] = (byte)(frame ? 255 : 210); atlas[i + 1] = (byte)(frame ? 255 : 215); atlas[i + 2] = (byte)(frame ? 255 : 225);
+                atlas[i + 3] = (byte)(clear ? 0 : frame ? 110 : 56);
+            }
+            output.Write("Instruments_P51_6.xnb", Xnb.Texture2D(1024, 1024, atlas));
 
             // Pictures drawn full screen into 1280x720; the title is also drawn from a 1280x720
             // source rectangle (UIPageTitlePicture), so it has that size.
