@@ -12,10 +12,11 @@ namespace FlightAdventure2
         {
             try
             {
-                using (FAGame game = new FAGame())
-                {
-                    game.Run();
-                }
+                // Disposing a game quits MonoGame's SDL, and a game started after that fails: the
+                // game is disposed only when it ends normally, so the crash screen can still run.
+                FAGame game = new FAGame();
+                game.Run();
+                game.Dispose();
             }
             catch (Exception e)
             {

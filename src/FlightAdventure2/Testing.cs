@@ -485,7 +485,7 @@ namespace FlightAdventure2
         #region Multiplayer Tests
 
         /// <summary>
-        /// Creating side of the session. Sends Start, two Downs and two A presses, then polls with
+        /// Creating side of the session. Sends Start, one Down and two A presses, then polls with
         /// no time limit until the game reports SimulationRunning, so it waits as long as the
         /// joining machine takes.
         /// </summary>
@@ -511,10 +511,9 @@ namespace FlightAdventure2
                     Wait = 15;
                     TestCaseStage++;
                     break;
-                //"GeneralModeRace"
+                // Main menu: one Down from Racing is Multiplayer; a second Down would reach
+                // Instructions / Options.
                 case 3:
-                    //SELECT
-                    gamePad.downSingle = true;
                     Wait = 15;
                     TestCaseStage++;
                     break;
@@ -571,8 +570,8 @@ namespace FlightAdventure2
                     Wait = 15;
                     TestCaseStage++;
                     break;
+                // Main menu: one Down from Racing is Multiplayer.
                 case 3:
-                    gamePad.downSingle = true;
                     Wait = 15;
                     TestCaseStage++;
                     break;
