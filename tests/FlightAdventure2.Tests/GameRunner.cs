@@ -144,6 +144,13 @@ namespace FlightAdventure2.Tests
             return (T)typeof(FAGame).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(game);
         }
 
+        /// <summary>The text the game's status message shows, or showed last.</summary>
+        public string StatusText()
+        {
+            StatusMessage message = Field<StatusMessage>("statusMessage");
+            return (string)typeof(StatusMessage).GetField("text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(message);
+        }
+
         /// <summary>Holds a button down from frame `from` for two frames.</summary>
         public void Press(VirtualPad.Button button, int at, int from)
         {

@@ -251,12 +251,6 @@ namespace FlightAdventure2.Tests
             return game.Field<GameState>("gameStatus").GeneralStatus;
         }
 
-        static string StatusText(GameRunner game)
-        {
-            StatusMessage message = game.Field<StatusMessage>("statusMessage");
-            return (string)typeof(StatusMessage).GetField("text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(message);
-        }
-
         /// <summary>
         /// Start → Racing → Select Track → Race against time, as a player of the trial does it:
         /// Home Run is shown and a locked track can't be picked; after the countdown the aircraft
@@ -309,14 +303,14 @@ namespace FlightAdventure2.Tests
                         flownFrame = aircraft.replay.currentFrame;
                         flownAt = aircraft.position;
                     }
-                    if (StatusText(game) == "Gate cleared" && !gateMessages.EndsWith(racing.currentGate().ToString()))
+                    if (game.StatusText() == "Gate cleared" && !gateMessages.EndsWith(racing.currentGate().ToString()))
                         gateMessages += racing.currentGate();
                     return racing.localPlayerFinishes();
                 })
                 .Do(game =>
                 {
                     Assert.Equal("123456", gateMessages);
-                    Assert.Equal("You won the race", StatusText(game));
+                    Assert.Equal("You won the race", game.StatusText());
                     Assert.True(racing.localPlayerWins());
                     Assert.Equal(Countdown.ToCentiSeconds(racing.firstPlaceTime) - 300, racing.countdown.centiSecondsFirst);
                 })
