@@ -127,7 +127,9 @@ namespace FlightAdventure2
 
                         // The terrain and the buildings after it read renderTargetShadow1 and
                         // renderTargetShadow2. They must come after CreateShadowMap and
-                        // CreateOpponentShadowMap in the same frame.
+                        // CreateOpponentShadowMap in the same frame. The background is cleared as
+                        // in free flight: in a frame that runs slowly no shadow pass clears it.
+                        GraphicsDevice.Clear(Color.DarkOliveGreen);
                         terrain.Draw(ref camera, this.undoWireFrameCW, false, true, SunCamera1, SunCamera2, renderTargetShadow1, renderTargetShadow2);
                       
                         airport.Draw(camera, this.undoWireFrameCW, terrain, true, Matrix.Identity, Matrix.Identity, Matrix.Identity, SunCamera1, renderTargetShadow1, SunCamera2, renderTargetShadow2);
