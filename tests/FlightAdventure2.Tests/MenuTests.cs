@@ -9,17 +9,6 @@ namespace FlightAdventure2.Tests
 {
     public class MenuTests
     {
-        static string SettingsFile
-        {
-            get { return Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "SavedGames", "FlightAdventure2", "UserSettings"); }
-        }
-
-        static void DeleteSettings()
-        {
-            if (File.Exists(SettingsFile))
-                File.Delete(SettingsFile);
-        }
-
         static UIPage Page(GameRunner game)
         {
             return game.Field<MenuCube>("menuCube").GetCurrentPage();
@@ -32,7 +21,7 @@ namespace FlightAdventure2.Tests
         [Fact]
         public void SettingsChangedOnTheOptionPagesAreKeptByTheNextGame()
         {
-            DeleteSettings();
+            TestStorage.DeleteSettings();
             try
             {
                 UserSettings s = null;
@@ -86,12 +75,12 @@ namespace FlightAdventure2.Tests
                     .Do(game => Assert.Equal(musicTitles.Track2, s.music))
                     .Press(Button.Start)                                             // leave the menus: saved
                     .WaitFor(game => game.Field<GameState>("gameStatus").GeneralStatus == GameStati.SimulationRunning)
-                    .Do(game => Assert.True(File.Exists(SettingsFile)))
+                    .Do(game => Assert.True(File.Exists(TestStorage.SettingsFile)))
                     .Press(Button.Start).Press(Button.A).Press(Button.Down, 4)       // Instructions / Options: EXIT Game
-                    .Do(game => DeleteSettings())
+                    .Do(game => TestStorage.DeleteSettings())
                     .Do(game => game.pad.Set(Button.A, true));                     // the game ends itself
                 GameRunner.Play(30 * 150, (game, frame) => pages.Run(game, frame), gameExits: true);
-                Assert.True(File.Exists(SettingsFile), "Exit Game saves the settings");
+                Assert.True(File.Exists(TestStorage.SettingsFile), "Exit Game saves the settings");
 
                 PadScript next = new PadScript()
                     .StartFreeFlight()
@@ -113,7 +102,7 @@ namespace FlightAdventure2.Tests
             }
             finally
             {
-                DeleteSettings();
+                TestStorage.DeleteSettings();
             }
         }
 
@@ -126,7 +115,7 @@ namespace FlightAdventure2.Tests
         [Fact]
         public void InstructionsTipsStorageDeviceAndResetFlightDoWhatTheyName()
         {
-            DeleteSettings();
+            TestStorage.DeleteSettings();
             UIPageContainer pages = null;
             UserSettings settings = null;
             PadScript script = new PadScript()
@@ -148,11 +137,11 @@ namespace FlightAdventure2.Tests
                 .Do(game => settings.planeStartPosition = PlaneStartPositions.rw33)
                 .Press(Button.Start)                                              // leave the menus: saved
                 .WaitFor(game => game.Field<GameState>("gameStatus").GeneralStatus == GameStati.SimulationRunning)
-                .Do(game => Assert.True(File.Exists(SettingsFile)))
+                .Do(game => Assert.True(File.Exists(TestStorage.SettingsFile)))
                 .Do(game => settings.planeStartPosition = PlaneStartPositions.rw15)
                 .Press(Button.Start).Press(Button.A).Press(Button.Down, 3).Press(Button.A)   // Select storage device
                 .WaitFor(game => settings.planeStartPosition == PlaneStartPositions.rw33)   // read from it
-                .Do(game => DeleteSettings())
+                .Do(game => TestStorage.DeleteSettings())
                 .Do(game =>                                                       // somewhere in the air
                 {
                     ObroNex.Aircraft1 physics = game.Field<AircraftObject>("aircraft").physics;
@@ -164,7 +153,7 @@ namespace FlightAdventure2.Tests
                 {
                     Vector3 at = game.Field<AircraftObject>("aircraft").physics.Position_wd / 10;
                     Assert.InRange(Vector3.Distance(at, new Vector3(5443, at.Y, -3690)), 0, 5);
-                    Assert.True(File.Exists(SettingsFile), "saved before the reset");
+                    Assert.True(File.Exists(TestStorage.SettingsFile), "saved before the reset");
                 });
             try
             {
@@ -172,7 +161,7 @@ namespace FlightAdventure2.Tests
             }
             finally
             {
-                DeleteSettings();
+                TestStorage.DeleteSettings();
             }
         }
     }

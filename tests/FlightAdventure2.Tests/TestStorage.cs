@@ -18,6 +18,19 @@ namespace FlightAdventure2.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
         }
 
+        /// <summary>The settings file the game saves for pad one's profile.</summary>
+        public static string SettingsFile
+        {
+            get { return Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "SavedGames", "FlightAdventure2", "UserSettings"); }
+        }
+
+        /// <summary>Removes saved settings, so that the next game starts with the defaults.</summary>
+        public static void DeleteSettings()
+        {
+            if (File.Exists(SettingsFile))
+                File.Delete(SettingsFile);
+        }
+
         /// <summary>A GuideInteraction for pad one's profile with the storage device chosen, as after the start screen.</summary>
         public static GuideInteraction SignedInGuide()
         {

@@ -20,16 +20,22 @@ namespace FlightAdventure2.Tests
             saved.volumeMusic = 0.2f;
             saved.music = musicTitles.Track2;
             saved.SaveSettings(guide);
-
-            UserSettings loaded = new UserSettings();
-            Assert.True(loaded.LoadSettings(TestStorage.SignedInGuide()));
-            Assert.Equal(saved.headPosition, loaded.headPosition);
-            Assert.Equal(PlaneStartPositions.hangar1, loaded.planeStartPosition);
-            Assert.Equal(InstrumentDisplay.Large, loaded.instrumentDisplay);
-            Assert.Equal(StickLayout.RightFlyer, loaded.stickLayout);
-            Assert.True(loaded.InvertYElevator);
-            Assert.Equal(0.2f, loaded.volumeMusic);
-            Assert.Equal(musicTitles.Track2, loaded.music);
+            try
+            {
+                UserSettings loaded = new UserSettings();
+                Assert.True(loaded.LoadSettings(TestStorage.SignedInGuide()));
+                Assert.Equal(saved.headPosition, loaded.headPosition);
+                Assert.Equal(PlaneStartPositions.hangar1, loaded.planeStartPosition);
+                Assert.Equal(InstrumentDisplay.Large, loaded.instrumentDisplay);
+                Assert.Equal(StickLayout.RightFlyer, loaded.stickLayout);
+                Assert.True(loaded.InvertYElevator);
+                Assert.Equal(0.2f, loaded.volumeMusic);
+                Assert.Equal(musicTitles.Track2, loaded.music);
+            }
+            finally
+            {
+                TestStorage.DeleteSettings();
+            }
         }
     }
 }
