@@ -2,7 +2,7 @@
 // in MonoGame's compiled form for OpenGL (MGFX version 10, profile 0, shaders as GLSL source).
 // Each has every parameter the code sets, with the type it passes (an int passed as float, bool
 // as bool), and every technique it names with one pass; the shaders transform the position and
-// draw the sampled texture, models lit from the sun's direction.
+// draw the sampled texture, models lit from the sun's direction, the map with dots at the aircraft.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -102,13 +102,15 @@ namespace ContentWriter
             e.Matrix("LightViewProj2");
             e.Vector("CamPosition", 4);
             e.Vector("DirectionalLight", 4);
-            foreach (string name in new[] { "MaterialColor", "AmbientColor", "SpecularColor", "BrightSky", "DarkSky",
-                                            "AircraftPosition", "AircraftOpponentPosition", "ObjectPosition" })
+            foreach (string name in new[] { "MaterialColor", "AmbientColor", "SpecularColor", "BrightSky", "DarkSky", "ObjectPosition" })
                 e.Vector(name, 3);
-            e.Vector("TexCorrection", 4);
+            e.Vector("AircraftPosition", 3, -1, 0);
+            e.Vector("AircraftOpponentPosition", 3, -1, 1);
+            e.Vector("TexCorrection", 4, 8);
             foreach (string name in new[] { "Time", "SeaLevel", "ObjectScale", "aircraftSunDistance", "aircraftSunDistance2" })
                 e.Float(name);
-            foreach (string name in new[] { "showOpponent", "demo", "useSecondShadow", "usePixelFog", "textureAvailable",
+            e.Bool("showOpponent", 2);
+            foreach (string name in new[] { "demo", "useSecondShadow", "usePixelFog", "textureAvailable",
                                             "useTerrainTexture", "useCoarseAirport" })
                 e.Bool(name);
             foreach (string name in new[] { "WaterSurface", "SurfaceTexture2_Detail", "SurfaceTexture2", "SurfaceTexture3",
@@ -126,6 +128,12 @@ namespace ContentWriter
     gl_Position = TRANSFORM(p, 0);
     vFrontColor = vec4(1.0);
     vTexCoord0 = vec4(TRANSFORM(p, 4).xz / 512.0, 0.0, 0.0);", "vs_v0", VertexElementUsage.Position, 0);
+            // Map quarter: the quad shifted by TexCorrection; its map position (x, z) passed on in zw.
+            int mapQuarter = e.VertexShader(@"
+    vec4 p = vec4(vs_v0.xyz + vs_uniforms_vec4[8].xyz, 1.0);
+    gl_Position = TRANSFORM(p, 0);
+    vFrontColor = vec4(1.0);
+    vTexCoord0 = vec4(vs_v2.xy, p.xz);", "vs_v0", VertexElementUsage.Position, 0, "vs_v2", VertexElementUsage.TextureCoordinate, 0);
             // Sky box: the cube texture looked up in the direction of the vertex.
             int sky = e.VertexShader(@"
     gl_Position = TRANSFORM(vec4(vs_v0.xyz, 1.0), 0);
@@ -134,6 +142,14 @@ namespace ContentWriter
 
             int ground = e.PixelShader(@"
     gl_FragColor = texture2D(ps_s0, vTexCoord0.xy);", "SurfaceTexture3", false);
+            // The map's land, with a yellow dot at the aircraft and a red one at the opponent if shown.
+            int mapColour = e.PixelShader(@"
+    vec4 c = texture2D(ps_s0, vTexCoord0.xy);
+    if (distance(vTexCoord0.zw, ps_uniforms_vec4[0].xz) < 8.0)
+        c = vec4(1.0, 0.9, 0.0, 1.0);
+    if (ps_uniforms_vec4[2].x > 0.5 && distance(vTexCoord0.zw, ps_uniforms_vec4[1].xz) < 8.0)
+        c = vec4(1.0, 0.1, 0.1, 1.0);
+    gl_FragColor = c;", "SurfaceTexture3", false);
             int skyColour = e.PixelShader(@"
     gl_FragColor = textureCube(ps_s0, vTexCoord0.xyz);", "SkyTexture", true);
             int airport = e.PixelShader(@"
@@ -145,7 +161,7 @@ namespace ContentWriter
 
             e.Technique("SimpleLight", terrain, ground);
             e.Technique("Sky", sky, skyColour);
-            e.Technique("Map", model, ground);
+            e.Technique("Map", mapQuarter, mapColour, true);
             e.Technique("SimpleLightNoCulling", model, airport);
             e.Technique("BuildingWithShadow", model, building);
             return e.ToArray();
@@ -236,10 +252,12 @@ namespace ContentWriter
                 Parameter(parameterName, ParamMatrix, TypeSingle, 4, 4);
             }
 
-            public void Vector(string parameterName, int size, int vsRegister = -1)
+            public void Vector(string parameterName, int size, int vsRegister = -1, int psRegister = -1)
             {
                 if (vsRegister >= 0)
                     vsBuffer.Add(new[] { parameterNames.Count, vsRegister, 1 });
+                if (psRegister >= 0)
+                    psBuffer.Add(new[] { parameterNames.Count, psRegister, 1 });
                 Parameter(parameterName, ParamVector, TypeSingle, 1, size);
             }
 
@@ -256,8 +274,10 @@ namespace ContentWriter
                 Parameter(parameterName, ParamScalar, TypeSingle, 1, 1);
             }
 
-            public void Bool(string parameterName)
+            public void Bool(string parameterName, int psRegister = -1)
             {
+                if (psRegister >= 0)
+                    psBuffer.Add(new[] { parameterNames.Count, psRegister, 1 });
                 Parameter(parameterName, ParamScalar, TypeBool, 1, 1);
             }
 
@@ -336,7 +356,8 @@ namespace ContentWriter
                 return shaders.Count - 1;
             }
 
-            public void Technique(string techniqueName, int vertexShader, int pixelShader)
+            /// <summary>A technique of one pass; noCulling gives the pass a rasterizer state that culls nothing.</summary>
+            public void Technique(string techniqueName, int vertexShader, int pixelShader, bool noCulling = false)
             {
                 BinaryWriter w = new BinaryWriter(techniques);
                 w.Write(techniqueName);
@@ -346,9 +367,18 @@ namespace ContentWriter
                 w.Write(0);                 // annotations
                 w.Write(vertexShader);
                 w.Write(pixelShader);
-                w.Write(false);             // no blend, depth or rasterizer state
+                w.Write(false);             // no blend or depth state
                 w.Write(false);
-                w.Write(false);
+                w.Write(noCulling);
+                if (noCulling)
+                {
+                    w.Write((byte)CullMode.None);
+                    w.Write(0f);            // depth bias
+                    w.Write((byte)FillMode.Solid);
+                    w.Write(true);          // multisample antialias
+                    w.Write(false);         // scissor test
+                    w.Write(0f);            // slope scale depth bias
+                }
                 techniqueCount++;
             }
 
