@@ -226,8 +226,17 @@ namespace ContentWriter
                 return count;
             }
 
-            void Parameter(string parameterName, int parameterClass, int type, int rows, int columns)
+            /// <summary>
+            /// Writes a parameter; vsRegister or psRegister puts it in the vertex or pixel shaders'
+            /// uniforms, one register a row.
+            /// </summary>
+            void Parameter(string parameterName, int parameterClass, int type, int rows, int columns,
+                           int vsRegister = -1, int psRegister = -1)
             {
+                if (vsRegister >= 0)
+                    vsBuffer.Add(new[] { parameterNames.Count, vsRegister, rows });
+                if (psRegister >= 0)
+                    psBuffer.Add(new[] { parameterNames.Count, psRegister, rows });
                 BinaryWriter w = new BinaryWriter(parameters);
                 w.Write((byte)parameterClass);
                 w.Write((byte)type);
@@ -247,18 +256,12 @@ namespace ContentWriter
             /// <summary>A float4x4; vsRegister puts it in the vertex shaders' uniforms.</summary>
             public void Matrix(string parameterName, int vsRegister = -1)
             {
-                if (vsRegister >= 0)
-                    vsBuffer.Add(new[] { parameterNames.Count, vsRegister, 4 });
-                Parameter(parameterName, ParamMatrix, TypeSingle, 4, 4);
+                Parameter(parameterName, ParamMatrix, TypeSingle, 4, 4, vsRegister);
             }
 
             public void Vector(string parameterName, int size, int vsRegister = -1, int psRegister = -1)
             {
-                if (vsRegister >= 0)
-                    vsBuffer.Add(new[] { parameterNames.Count, vsRegister, 1 });
-                if (psRegister >= 0)
-                    psBuffer.Add(new[] { parameterNames.Count, psRegister, 1 });
-                Parameter(parameterName, ParamVector, TypeSingle, 1, size);
+                Parameter(parameterName, ParamVector, TypeSingle, 1, size, vsRegister, psRegister);
             }
 
             /// <summary>
@@ -267,18 +270,12 @@ namespace ContentWriter
             /// </summary>
             public void Float(string parameterName, int vsRegister = -1, int psRegister = -1)
             {
-                if (vsRegister >= 0)
-                    vsBuffer.Add(new[] { parameterNames.Count, vsRegister, 1 });
-                if (psRegister >= 0)
-                    psBuffer.Add(new[] { parameterNames.Count, psRegister, 1 });
-                Parameter(parameterName, ParamScalar, TypeSingle, 1, 1);
+                Parameter(parameterName, ParamScalar, TypeSingle, 1, 1, vsRegister, psRegister);
             }
 
             public void Bool(string parameterName, int psRegister = -1)
             {
-                if (psRegister >= 0)
-                    psBuffer.Add(new[] { parameterNames.Count, psRegister, 1 });
-                Parameter(parameterName, ParamScalar, TypeBool, 1, 1);
+                Parameter(parameterName, ParamScalar, TypeBool, 1, 1, -1, psRegister);
             }
 
             public void Texture(string parameterName, bool cube = false)
