@@ -268,15 +268,17 @@ namespace FlightAdventure2
                                      !aircraft.physics.DamagedStructurElements[12] &&
                                      !aircraft.physics.DamagedStructurElements[13];
 
-            // needToRedrawFuselage is true only when all of fuselage elements 0 to 3, 16, 19 and
-            // 21 are intact.
+            // needToRedrawFuselage is true only when all of fuselage elements 0 to 3, 16 and 19
+            // to 22 are intact.
             bool needToRedrawFuselage = !aircraft.physics.DamagedStructurElements[0] &&
                                         !aircraft.physics.DamagedStructurElements[1] &&
                                         !aircraft.physics.DamagedStructurElements[2] &&
                                         !aircraft.physics.DamagedStructurElements[3] &&
                                         !aircraft.physics.DamagedStructurElements[16] &&
                                         !aircraft.physics.DamagedStructurElements[19] &&
-                                        !aircraft.physics.DamagedStructurElements[21];
+                                        !aircraft.physics.DamagedStructurElements[20] &&
+                                        !aircraft.physics.DamagedStructurElements[21] &&
+                                        !aircraft.physics.DamagedStructurElements[22];
 
             // doSpecialInsideCase is true if any wing or fuselage element is broken. In that case
             // the cockpit scale and pilot offset are not applied for the whole aircraft; they are
@@ -415,7 +417,9 @@ namespace FlightAdventure2
                 !aircraft.physics.DamagedStructurElements[3] &&
                 !aircraft.physics.DamagedStructurElements[16] &&
                 !aircraft.physics.DamagedStructurElements[19] &&
-                !aircraft.physics.DamagedStructurElements[21])
+                !aircraft.physics.DamagedStructurElements[20] &&
+                !aircraft.physics.DamagedStructurElements[21] &&
+                !aircraft.physics.DamagedStructurElements[22])
             {
                 // With damage present, the inside view is set up only here. The scale goes to 1,
                 // the pilot offset is added and the depth buffer is cleared, so the cockpit sits
