@@ -956,7 +956,7 @@ namespace FlightAdventure2
             if (cameraPosition.Y < 0.14f + camMax)
             {
                 cameraGroundContact = true;
-                AircraftZ = restoreAircraftZ;
+                AircraftZ = cameraValidAircraftZ;
                 cameraPosition.Y = 0.14f + camMax;
 
                 CamAccelerationZ = 0f;
