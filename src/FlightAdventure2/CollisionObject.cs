@@ -331,7 +331,7 @@ namespace FlightAdventure2
         /// Walks the two sphere trees from the given node offsets. A node in indices is laid out as
         /// [offset of x,y,z,r in values, element id, child count, child offsets...]. Descent
         /// happens only while the parent spheres overlap, and stops at the first leaf pair that
-        /// touches.
+        /// touches and passes the flavor filters.
         /// </summary>
         private bool CheckCollisionLevel(int myIndex, int opponentIndex, int displayLevel)
         {
@@ -346,9 +346,14 @@ namespace FlightAdventure2
                 // if no subcollision exists return "collision" on this level
                 if (!mySubCollisionExisting && !opponentSubCollisionExisting)
                 {
-                    crash = true;
                     this.MyResult = (EStructureElements)indices[myIndex + 1];
                     this.OpponentResult = (EStructureElements)opponent_indices[opponentIndex + 1];
+                    crash = CheckStopRecursion(true);
+                    if (!crash)
+                    {
+                        this.MyResult = EStructureElements.empty;
+                        this.OpponentResult = EStructureElements.empty;
+                    }
                 }
                 else
                 {
@@ -391,8 +396,8 @@ namespace FlightAdventure2
 
         /// <summary>
         /// Returns false when a requested flavor's bits are not all present in the matching result.
-        /// CollidesWith copies the flavors into fields, but the recursion shown here never calls
-        /// this method.
+        /// CollidesWith copies the flavors into fields, and the recursion calls this method at
+        /// each touching leaf pair.
         /// </summary>
         private bool CheckStopRecursion(bool currentState)
         {
