@@ -432,11 +432,11 @@ namespace FlightAdventure2
                     bool pylonHitOpponent = false;
 
                     // aircraft 1 collision (MPL)
-                    for (int j = 0; (j < PylonCollisionObject.numGates) && (!aircraft.crash); j++)
+                    for (int j = 0; j < PylonCollisionObject.numGates; j++)
                     {
                         // note: this load of coordinates for all gates does not depend on which aircraft we shoud test against, could be reduced during race?
                         PylonCollisionObject.UseCoordinateSet(pylons.position, j);
-                        pylonHit = P51CollisionObject.CollidesWith(PylonCollisionObject);
+                        pylonHit = !aircraft.crash && P51CollisionObject.CollidesWith(PylonCollisionObject);
                         if (pylonHit)
                         {
                             damageModel.CalculateDamageStaticObstacle(aircraft.physics, (ObroNex.Aircraft1.EStructureElements)(P51CollisionObject.MyResult), false);
