@@ -415,6 +415,7 @@ namespace FlightAdventure2
                         }
                         catch (GuideAlreadyVisibleException)
                         {
+                            deviceSelectionRequiredActive = false;
                        }
                     }
                     
