@@ -760,7 +760,10 @@ namespace FlightAdventure2
                             spriteBatch.Draw(startScreen, new Rectangle(0, 0, 1280, 720), null, Microsoft.Xna.Framework.Color.White, 0f, new Vector2(0f, 0f), SpriteEffects.None, 1f);
                             break;
                         case textureChoice.menuScreen:
-                            spriteBatch.Draw(menuScreen, new Rectangle(0, 0, 1280, 720), null, Microsoft.Xna.Framework.Color.White, 0f, new Vector2(0f, 0f), SpriteEffects.None, 1f);
+                            if (menuScreen != null)
+                            {
+                                spriteBatch.Draw(menuScreen, new Rectangle(0, 0, 1280, 720), null, Microsoft.Xna.Framework.Color.White, 0f, new Vector2(0f, 0f), SpriteEffects.None, 1f);
+                            }
                             break;
                         // Only obvovan reaches the default arm here, and it draws only while that
                         // texture is set.
@@ -855,7 +858,10 @@ namespace FlightAdventure2
                             spriteBatch.Draw(startScreen, new Rectangle(0, 0, 1280, 720), null, new Microsoft.Xna.Framework.Color((float)Microsoft.Xna.Framework.Color.White.R, (float)Microsoft.Xna.Framework.Color.White.G, (float)Microsoft.Xna.Framework.Color.White.B, transitionFactor), 0f, new Vector2(0f, 0f), SpriteEffects.None, 0.9f);
                             break;
                         case textureChoice.menuScreen:
-                            spriteBatch.Draw(menuScreen, new Rectangle(0, 0, 1280, 720), null, new Microsoft.Xna.Framework.Color((float)Microsoft.Xna.Framework.Color.White.R, (float)Microsoft.Xna.Framework.Color.White.G, (float)Microsoft.Xna.Framework.Color.White.B, transitionFactor), 0f, new Vector2(0f, 0f), SpriteEffects.None, 0.9f);
+                            if (menuScreen != null)
+                            {
+                                spriteBatch.Draw(menuScreen, new Rectangle(0, 0, 1280, 720), null, new Microsoft.Xna.Framework.Color((float)Microsoft.Xna.Framework.Color.White.R, (float)Microsoft.Xna.Framework.Color.White.G, (float)Microsoft.Xna.Framework.Color.White.B, transitionFactor), 0f, new Vector2(0f, 0f), SpriteEffects.None, 0.9f);
+                            }
                             break;
                     }
 
@@ -952,7 +958,10 @@ namespace FlightAdventure2
                             spriteBatch.Draw(startScreen, new Rectangle(0, 0, 1280, 720), null, Microsoft.Xna.Framework.Color.White, 0f, new Vector2(0f, 0f), SpriteEffects.None, 0.9f);
                             break;
                         case textureChoice.menuScreen:
-                            spriteBatch.Draw(menuScreen, new Rectangle(0, 0, 1280, 720), null, Microsoft.Xna.Framework.Color.White, 0f, new Vector2(0f, 0f), SpriteEffects.None, 0.9f);
+                            if (menuScreen != null)
+                            {
+                                spriteBatch.Draw(menuScreen, new Rectangle(0, 0, 1280, 720), null, Microsoft.Xna.Framework.Color.White, 0f, new Vector2(0f, 0f), SpriteEffects.None, 0.9f);
+                            }
                             break;
                     }
 
