@@ -288,8 +288,11 @@ namespace FlightAdventure2
             {
                 arrayToSave = this.frames;
             }
+            int firstFrame = frameIndex;  // region-relative number of the first frame to write
             for (int c = 0; c < frameCount; c++)
             {
+                // frameIndex + c addresses the ring slot holding region frame firstFrame + c
+                frameIndex = (fromOpponentFrames ? this.opponentReplay : this).Get_Final_With_Normalized(firstFrame + c + this.replayRegionStart) - c;
                 BitConverter.GetBytes(arrayToSave[frameIndex + c].ArtHorizon).CopyTo(this.byteBuffer, writtenBytes);
                 writtenBytes += 4;
                 BitConverter.GetBytes(arrayToSave[frameIndex + c].ControlSurfaces).CopyTo(this.byteBuffer, writtenBytes);

@@ -126,6 +126,30 @@ namespace FlightAdventure2.Tests
         }
 
         [Fact]
+        public void AFlightLongerThanTheRecordingIsSavedFromItsOldestFrame()
+        {
+            Racing race = new Racing();
+            race.CreateNewTrackInstance(2);
+            AircraftObject[] flown = NewPair();
+            ReplayInfo info = new ReplayInfo();
+            for (int i = 0; i < Replay.frameCount + 100; i++)
+            {
+                flown[0].position = new Vector3(i, 26f, 0);
+                flown[1].position = new Vector3(i, 26f, 3);
+                flown[0].replay.Record(flown[0], race, info);
+                flown[1].replay.Record(flown[1], race, info);
+            }
+            GuideInteraction guide = TestStorage.SignedInGuide();
+            Save(flown[0], guide, 3);
+
+            AircraftObject[] fresh = NewPair();
+            Load(fresh[0], guide, 3);
+            Assert.True(fresh[0].replay.loadingOK);
+            Assert.Equal(new Vector3(100, 26f, 0), fresh[0].replay.frames[0].Position);
+            Assert.Equal(new Vector3(Replay.frameCount + 99, 26f, 3), fresh[1].replay.frames[Replay.frameCount - 1].Position);
+        }
+
+        [Fact]
         public void ASlotThatCannotBeReadIsReportedAsFailed()
         {
             GuideInteraction guide = TestStorage.SignedInGuide();
