@@ -589,7 +589,7 @@ namespace FlightAdventure2
         /// </summary>
         private void AddToQueue(int x, int y)
         {
-            if (treeQuadPrioQueuePointer < 100)
+            if (treeQuadPrioQueuePointer < 99)
             {
                 treeQuadPrioQueuePointer++;
             }
