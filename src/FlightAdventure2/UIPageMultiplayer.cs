@@ -311,6 +311,11 @@ namespace FlightAdventure2
                                         {
                                             state = UIState.creatingSession;
                                             multiplayerObject.CreateSession(gameTime, guideObject.gamer.Gamertag, false);
+
+                                            if (multiplayerObject.createSessionError)
+                                            {
+                                                state = UIState.Menu;
+                                            }
                                         }
 
                                     }
