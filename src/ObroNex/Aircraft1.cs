@@ -1333,7 +1333,7 @@ namespace ObroNex
             else
             {
                 // transformation matrix from surface to wd-coordinates
-                wheel.qOrientation_sf2wd = Quaternion.CreateFromAxisAngle(a, angle);
+                wheel.qOrientation_sf2wd = Quaternion.CreateFromAxisAngle(Vector3.Normalize(a), (float)Math.Acos(MathHelper.Clamp(angle, -1f, 1f)));
                 wheel.qOrientation_wd2sf = Quaternion.Conjugate(wheel.qOrientation_sf2wd);
                 
                 // Surface-to-body is surface-to-world followed by world-to-body. It is
@@ -1648,7 +1648,7 @@ namespace ObroNex
 		private void AntiVibration(ref Vector3 vWFAircraftForce_ac, ref Vector3 vWLAircraftForce_ac, ref Vector3 vWRAircraftForce_ac)
 		{
 			// check for all wheels on ground
-			int allwheels = 7;
+			int allwheels = 3;
 			// Both conditions must hold for the settle logic. Any other state resets the
 			// accumulated forces and the counter.
 			bool Condition1 = allwheels == nGroundContactCount;
