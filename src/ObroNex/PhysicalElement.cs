@@ -224,9 +224,10 @@ namespace ObroNex
             if (ContactPoints.GroundContact)
             {
                 // PosCorrect_wd is the deepest penetration, zero or negative, times the ground
-                // normal, so subtracting it moves the element out along the normal. Position_pe is
+                // normal. FinalizeMotion already lifted Y by that depth, so only the remainder is
+                // subtracted, giving one move out along the normal. Position_pe is
                 // then recomputed to stay consistent with Position_wd.
-                this.Position_wd -= ContactPoints.PosCorrect_wd;
+                this.Position_wd -= ContactPoints.PosCorrect_wd - new Vector3(0, HeightAboveGround, 0);
                 this.Position_pe = Vector3.Transform(this.Position_wd, this.qOrientation_wd2pe);
             }
 
@@ -428,7 +429,7 @@ namespace ObroNex
                         ContactPoints.TVector_pe = vuf * ContactPoints.TweakFactor;
                         break;
                     case 2:
-                        ContactPoints.TVector_pe = (vuf + -vuf * (Vector3.Normalize((vub - vuf))) * (-vuf * (Vector3.Normalize(vub - vuf)))) * ContactPoints.TweakFactor;
+                        ContactPoints.TVector_pe = (vuf + Vector3.Normalize(vub - vuf) * Vector3.Dot(-vuf, Vector3.Normalize(vub - vuf))) * ContactPoints.TweakFactor;
                         ContactPoints.TweakFactor *= 0.98f;
                         break;
                     default :
