@@ -347,7 +347,7 @@ namespace ObroNex
                         // With two contacts, TVector is the perpendicular from the CoG to the line
                         // through co1 and co2, scaled by TweakFactor. TweakFactor decays by 2% for
                         // each step spent in multi-point contact and resets to 1 once airborne.
-                        ContactPoints.TVector_pe = (co1 + -co1 * Vector3.Normalize(co2 - co1) * (-co1*Vector3.Normalize(co2 - co1))) * ContactPoints.TweakFactor;
+                        ContactPoints.TVector_pe = (co1 + Vector3.Normalize(co2 - co1) * Vector3.Dot(-co1, Vector3.Normalize(co2 - co1))) * ContactPoints.TweakFactor;
                         ContactPoints.TweakFactor *= 0.98f; 
                         break;
                     default:
