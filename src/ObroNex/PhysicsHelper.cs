@@ -99,18 +99,18 @@ namespace ObroNex
 
         #endregion
         /// <summary>
-        /// Advances one step of dT. Velocity gains Acceleration*dT, while Position gains only
-        /// 0.5*Acceleration*dT^2. For example, a=10 and dT=0.1 add 1 to Velocity and 0.05 to
-        /// Position. The angular pair follows the same pattern.
+        /// Advances one step of dT. Velocity gains Acceleration*dT, while Position gains
+        /// Velocity*dT plus 0.5*Acceleration*dT^2. For example, a=10 and dT=0.1 from rest add 1 to
+        /// Velocity and 0.05 to Position. The angular pair follows the same pattern.
         /// </summary>
         public static void IEM1(ref Vector3 Position, ref Vector3 Velocity,Vector3 Acceleration,
             ref Vector3 Orientation, ref Vector3 AngularVelocity, Vector3 AngularAcceleration, float dT)
         {
+            Position += Vector3.Multiply(Velocity, dT) + Vector3.Multiply(Acceleration, (float)(.5 * dT * dT)); //update position
             Velocity += Vector3.Multiply(Acceleration, (float)(dT)); //update linear velocity
-            Position += Vector3.Multiply(Acceleration, (float)(.5 * dT * dT)); //update position
 
+            Orientation += Vector3.Multiply(AngularVelocity, dT) + Vector3.Multiply(AngularAcceleration, (float)(.5 * dT * dT));
             AngularVelocity += Vector3.Multiply(AngularAcceleration, (float)(dT));
-            Orientation += Vector3.Multiply(AngularAcceleration, (float)(.5 * dT * dT));
         }
 
         /// <summary>
