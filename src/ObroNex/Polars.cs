@@ -79,6 +79,7 @@ namespace ObroNex
                 // Flap angles must be unique, because Dictionary.Add throws on a repeated key.
                 CalcPolars.Add(p.GetFlapAngle(), p);
                 PolarsFlapAngle.Add(p.GetFlapAngle());
+                SavePolars.Add(p);
                 pIndex += p.GetNumberOfBytes();
             }
 
