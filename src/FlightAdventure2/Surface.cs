@@ -285,7 +285,7 @@ namespace FlightAdventure2
         }
         private void AddToQueue(int x, int y)
         {
-            if (SurfaceQuadPrioQueuePointer < 100)
+            if (SurfaceQuadPrioQueuePointer < 99)
             {
                 SurfaceQuadPrioQueuePointer++;
             }
