@@ -14,7 +14,7 @@ namespace ContentWriter
         public static void Write(Output output)
         {
             // The game culls counter-clockwise faces for the aircraft and the pylons (XNA's
-            // default), clockwise ones for the airport, tower and hangars (FAGame.4.cs).
+            // default), clockwise ones for the airport, tower and hangars (FAGame.Draw.cs).
             output.Write("Aircraft/Mustang_29_conv.xnb", Model(Mustang, true));
             output.Write("Buildings/airport20_conv.xnb", Model(Airport, false));
             output.Write("Buildings/tower4_conv.xnb", Model(Tower, false));
