@@ -411,15 +411,7 @@ namespace FlightAdventure2
             }
 
             // FuselageS
-            if (!aircraft.physics.DamagedStructurElements[0] && 
-                !aircraft.physics.DamagedStructurElements[1] &&
-                !aircraft.physics.DamagedStructurElements[2] &&
-                !aircraft.physics.DamagedStructurElements[3] &&
-                !aircraft.physics.DamagedStructurElements[16] &&
-                !aircraft.physics.DamagedStructurElements[19] &&
-                !aircraft.physics.DamagedStructurElements[20] &&
-                !aircraft.physics.DamagedStructurElements[21] &&
-                !aircraft.physics.DamagedStructurElements[22])
+            if (needToRedrawFuselage)
             {
                 // With damage present, the inside view is set up only here. The scale goes to 1,
                 // the pilot offset is added and the depth buffer is cleared, so the cockpit sits
