@@ -14,8 +14,8 @@ namespace FlightAdventure2
     public class Multiplayer
     {
         /// <summary>
-        /// Values 0..5 travel in 3 bits of the control word, so at most 8 types can exist. The
-        /// first two are handshake packets; the last four are game packets.
+        /// Values 0..6 travel in 3 bits of the control word, so at most 8 types can exist. The
+        /// first two and the last are handshake packets; Game to GameRaceDamage are game packets.
         /// </summary>
         public enum NetworkPackageType
         {
@@ -24,7 +24,8 @@ namespace FlightAdventure2
             Game,
             GameRace,
             GameDamage,
-            GameRaceDamage
+            GameRaceDamage,
+            TestNetworkSessionPart2
         }
 
         public bool demoVersion = false;
@@ -131,6 +132,7 @@ namespace FlightAdventure2
         Vector3 testVector3 = new Vector3();
         public volatile bool networkActive = false;
         public NetworkMultithreadingData networkData;
+        private readonly object networkDataLock = new object();
         private volatile bool newDataAvailable = false;
         public bool dataUpdateAvailable = false;
         Thread CommunicationThread;
@@ -142,7 +144,7 @@ namespace FlightAdventure2
 
         /// <summary>
         /// The s_ fields are for sending and the r_ fields are for receiving. The worker thread
-        /// locks this struct through Monitor.
+        /// guards this struct with networkDataLock through Monitor.
         /// </summary>
         public struct NetworkMultithreadingData
         {
@@ -256,11 +258,13 @@ namespace FlightAdventure2
 
         void NetworkSession_InviteAccepted(object sender, Microsoft.Xna.Framework.GamerServices.InviteAcceptedEventArgs e)
         {
-            // An invite accepted during a running session drops that session first.
-            if ((networkSession != null) && (!networkSession.IsDisposed))
+            // An invite accepted during a running session drops that session first, unless the
+            // invite is for that session.
+            if ((networkSession != null) && (!networkSession.IsDisposed) && (!e.IsCurrentSession))
             {
                 // if there is a multiplayer session already in place .... end it
                 networkSession.Dispose();
+                networkSession = null;
             }
 
             // When the invite is for the session already joined, no new join is started.
@@ -917,7 +921,7 @@ namespace FlightAdventure2
 
         /// <summary>
         /// Part 2 sends only from the host, a test vector set plus the frame-gap average. A client
-        /// call still invokes SendData with whatever the writer holds.
+        /// call sends nothing.
         /// </summary>
         public void TestNetworkSessionPart2(GameTime gameTime, AircraftObject aircraft, AircraftObject opponentAircraft)
         {
@@ -938,6 +942,7 @@ namespace FlightAdventure2
                     {
                         if (Host == true)
                         {
+                            packetWriter.Write((UInt32)NetworkPackageType.TestNetworkSessionPart2);
                             packetWriter.Write(testVector3);
                             packetWriter.Write(testVector3);
                             packetWriter.Write(testVector3);
@@ -946,14 +951,14 @@ namespace FlightAdventure2
                             HostDeterminationValueToSend = networkFramesBetweenPackageAverage.AverageValue;
                             packetWriter.Write(HostDeterminationValueToSend);
                             packetWriter.Write(0);
+
+                            LocalNetworkGamer localGamer = thisGamer as LocalNetworkGamer;
+                            localGamer.SendData(packetWriter, Microsoft.Xna.Framework.Net.SendDataOptions.InOrder);
                         }
                         else
                         {
 
                         }
-
-                        LocalNetworkGamer localGamer = thisGamer as LocalNetworkGamer;
-                        localGamer.SendData(packetWriter, Microsoft.Xna.Framework.Net.SendDataOptions.InOrder);
                     }
                 }
 
@@ -1008,7 +1013,7 @@ namespace FlightAdventure2
                         {
                             // TryEnter rather than Enter, so a busy lock skips one round instead
                             // of blocking the worker.
-                            gotLock = Monitor.TryEnter(networkData);        // try to get the lock
+                            gotLock = Monitor.TryEnter(networkDataLock);        // try to get the lock
                             if (gotLock == true)
                             {
                                 // we have the lock
@@ -1024,7 +1029,7 @@ namespace FlightAdventure2
                             // make sure we release the lock!
                             if (gotLock == true)
                             {
-                                Monitor.Exit(networkData);
+                                Monitor.Exit(networkDataLock);
                             }
                         }
                     }
@@ -1430,8 +1435,8 @@ namespace FlightAdventure2
             packedInfo = packedInfo | boolValue;
             packedInfo <<= 3;
 
-            // The package type takes the low 3 bits. All six enum values (0..5) fit, so a seventh
-            // or eighth type still fits, but no more.
+            // The package type takes the low 3 bits. All seven enum values (0..6) fit, so an
+            // eighth type still fits, but no more.
             boolValue = Convert.ToUInt32(packageType);
             packedInfo = packedInfo | boolValue;
 

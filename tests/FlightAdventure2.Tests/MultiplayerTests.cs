@@ -247,7 +247,8 @@ namespace FlightAdventure2.Tests
         /// <summary>
         /// Start → Multiplayer: one player creates a system-link session, the other finds and joins
         /// it; after the connection test both start the shared flight, each knows the other by
-        /// gamertag, and the host is the one the joiner's decision names, once on each side.
+        /// gamertag, and the host is the one the joiner's decision names, once on each side. The
+        /// second connection test's packets, sent by the host only, are read on the other side.
         /// </summary>
         [Fact]
         public void ASessionCreatedByOneSideIsFoundAndJoinedByTheOtherAndEachSeesTheOthersGamertag()
@@ -269,6 +270,13 @@ namespace FlightAdventure2.Tests
                     Assert.Equal("Player", a.mp.thisGamer.Gamertag);
                     Assert.Equal(joinerHosts, b.mp.Host);
                     Assert.Equal(!joinerHosts, a.mp.Host);
+                    for (int f = 0; f < 4; f++)             // the second connection test: the host's packets reach the client
+                    {
+                        a.mp.TestNetworkSessionPart2(a.time, a.aircraft, a.opponent);
+                        b.mp.TestNetworkSessionPart2(b.time, b.aircraft, b.opponent);
+                    }
+                    Assert.True(a.mp.SessionExists() && b.mp.SessionExists());
+                    Assert.False(a.mp.compatibilityMode || b.mp.compatibilityMode);
                     a.mp.EndSession();
                     b.mp.EndSession();
                 }
