@@ -104,6 +104,7 @@ namespace FlightAdventure2
                         pageContainer.UIPageAircraftMenuSeat.cancelPosition =
                             pageContainer.UIPageAircraftMenuSeat.aircraft.Pilot1HeadOriginalPosition;
                         camera.cameraMode = CameraMode.InsideAircraft;
+                        camera.SettingPilotPositionActive = true;
                         // Rebuild the view at once so the seat page opens in the cockpit view
                         // instead of the previous camera.
                         camera.UpdateViewMatrix(false, false, Vector3.UnitX);
